@@ -24,7 +24,7 @@ namespace GettingStartedDemo
         {
             var newAuthor = _engine.CreateInstance<Author>();
             newAuthor.Name = tbName.Text;
-            newAuthor.Password = tbNewPassword.Password;
+            newAuthor.Password = PasswordHash.Create(tbNewPassword.Password);
             _engine.ApplicationContext.Authors.Add(newAuthor);
             Close();
         }

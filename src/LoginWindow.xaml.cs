@@ -35,7 +35,7 @@ namespace GettingStartedDemo
 
             this.Success = _context.Authors  
                     .Where(it => it.Name == userName)
-                    .Any(it => it.Password == password);
+                    .Any(it => PasswordHash.Verify(password, it.Password));
 
             if (this.Success == true)
             {

@@ -37,7 +37,7 @@ namespace GettingStartedDemo
                         // This is just demo code.
                         var author = _engine.CreateInstance<Author>();
                         author.Name="Demo";
-                        author.Password="Demo123";
+                        author.Password=PasswordHash.Create("Demo123");
                         Context.Authors.Add(author);
                     });                
             }

@@ -47,7 +47,7 @@ namespace GettingStartedDemo.Tests
                 {
                     var author = _engine.CreateInstance<Author>();
                     author.Name = "Demo";
-                    author.Password = "Demo123";
+                    author.Password = PasswordHash.Create("Demo123");
                     Context.Authors.Add(author);
                 });
             }
@@ -56,7 +56,7 @@ namespace GettingStartedDemo.Tests
         // LoginWindow.btnLogin_Click
         bool Login(string userName, string password)
         {
-            return Context.Authors.Where(it => it.Name == userName).Any(it => it.Password == password);
+            return Context.Authors.Where(it => it.Name == userName).Any(it => PasswordHash.Verify(password, it.Password));
         }
 
         // CreatePostCategoryWindow.btnCreate_Click inside MainWindow.btnCreatePostCategory_Click
@@ -117,10 +117,12 @@ namespace GettingStartedDemo.Tests
         {
             Seed();
             Assert.Throws<IOException>(() => EngineFactory.CreateEngine(_path, new DomainModelContext()));
+            _engine.Close();
+            Assert.DoesNotContain("Demo123", File.ReadAllText(_path));
             Reopen();
             Seed();
 
-            Assert.Equal("Demo123", Context.Authors.Single(it => it.Name == "Demo").Password);
+            Assert.Single(Context.Authors);
             Assert.True(Login("Demo", "Demo123"));
             Assert.False(Login("Demo", "wrong"));
         }
@@ -132,13 +134,18 @@ namespace GettingStartedDemo.Tests
             {
                 var newAuthor = _engine.CreateInstance<Author>();
                 newAuthor.Name = "Ann";
-                newAuthor.Password = "secret";
+                newAuthor.Password = PasswordHash.Create("secret");
                 _engine.ApplicationContext.Authors.Add(newAuthor);
             });
             CreatePostCategory("News");
             Reopen();
 
             Assert.Equal("Ann", Context.Authors.Single().Name);
+            Assert.True(Login("Ann", "secret"));
+            Assert.False(Login("Ann", "Secret"));
+            _engine.Close();
+            Assert.DoesNotContain("secret", File.ReadAllText(_path));
+            Reopen();
             Assert.Equal("News", Context.PostCategorys.Single().Name);
         }
 
